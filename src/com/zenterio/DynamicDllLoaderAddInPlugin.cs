@@ -6,6 +6,8 @@ using Autodesk.Navisworks.Api.Plugins;
 
 namespace com.zenterio
 {
+[Plugin("DynamicDllLoaderAddInPlugin", "OBDEMEX", DisplayName = "Load DLL")]
+[AddInPlugin(AddInLocation.AddIn)]
 public class DynamicDllLoaderAddInPlugin : AddInPlugin
 {
     private string pluginId = "HbExporterAddInPlugin.OBDEMEX";

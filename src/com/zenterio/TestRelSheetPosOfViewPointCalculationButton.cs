@@ -4,6 +4,8 @@ using Autodesk.Navisworks.Api;
 
 namespace com.zenterio
 {
+    [Plugin("TestRelSheetPosOfViewPointCalculationButton", "OBDEMEX", DisplayName = "Relative sheet positions")]
+    [AddInPlugin(AddInLocation.AddIn)]
     public class TestRelSheetPosOfViewPointCalculationButton : AddInPlugin
     {
         public override int Execute(params string[] parameters)

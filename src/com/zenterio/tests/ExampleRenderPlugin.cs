@@ -3,6 +3,7 @@ using Autodesk.Navisworks.Api.Plugins;
 
 namespace com.zenterio.tests
 {
+    [Plugin("ExampleRenderPlugin", "OBDEMEX")]
     public class ExampleRenderPlugin : RenderPlugin
     {
         /// <summary>
