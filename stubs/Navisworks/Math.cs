@@ -58,20 +58,20 @@ namespace Autodesk.Navisworks.Api {
       return new Rotation3D(-A / n, -B / n, -C / n, D / n);
     }
 
-    /// <summary>Rotation about X, then Y, then Z (fixed axes), in radians.</summary>
+    /// <summary>Rotation about X, then about the turned Y, then the turned Z, in radians.</summary>
     public static Rotation3D CreateFromEulerAngles(double x, double y, double z) {
       double cx = Math.Cos(x / 2), sx = Math.Sin(x / 2), cy = Math.Cos(y / 2), sy = Math.Sin(y / 2),
         cz = Math.Cos(z / 2), sz = Math.Sin(z / 2);
-      return new Rotation3D(sx * cy * cz - cx * sy * sz, cx * sy * cz + sx * cy * sz,
-        cx * cy * sz - sx * sy * cz, cx * cy * cz + sx * sy * sz);
+      return new Rotation3D(sx * cy * cz + cx * sy * sz, cx * sy * cz - sx * cy * sz,
+        cx * cy * sz + sx * sy * cz, cx * cy * cz - sx * sy * sz);
     }
 
     /// <summary>Inverse of CreateFromEulerAngles: (X, Y, Z) in radians.</summary>
     public Vector3D ToEulerAngles() {
       return new Vector3D(
-        Math.Atan2(2 * (D * A + B * C), 1 - 2 * (A * A + B * B)),
-        Math.Asin(Math.Max(-1, Math.Min(1, 2 * (D * B - C * A)))),
-        Math.Atan2(2 * (D * C + A * B), 1 - 2 * (B * B + C * C)));
+        Math.Atan2(2 * (A * D - B * C), 1 - 2 * (A * A + B * B)),
+        Math.Asin(Math.Max(-1, Math.Min(1, 2 * (A * C + B * D)))),
+        Math.Atan2(2 * (C * D - A * B), 1 - 2 * (B * B + C * C)));
     }
 
     internal Vector3D Rotate(Vector3D v) {
