@@ -112,11 +112,16 @@ public class ExportTests
             // Nothing selected: the user is told and nothing is written.
             var containers = DataModelHelper.GetObdemexFolder().GetFiles("slidecontainer-*").Length;
             DataModelHelper.GetObdemexFolder().getChild("obdemexUploadInProgress.json").DeleteV2();
-            Ui.whenShown("No sheet/viewpoint selected", form => form.Close());
+            var told = false;
+            Ui.whenShown("No sheet/viewpoint selected", form =>
+            {
+                told = true;
+                form.Close();
+            });
             Ui.execute("ExportToZenteRioButton.OBDEMEX");
             await Ui.select("Sheet Selection");
             await Ui.select("360 Image Selection");
-            await Task.Delay(500);
+            Assert.True(told);
             Assert.False(PersistentData.fileExists("obdemexUploadInProgress.json"));
             Assert.Equal(containers, DataModelHelper.GetObdemexFolder().GetFiles("slidecontainer-*").Length);
         });
