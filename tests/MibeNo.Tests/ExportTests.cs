@@ -112,16 +112,11 @@ public class ExportTests
             // Nothing selected: the user is told and nothing is written.
             var containers = DataModelHelper.GetObdemexFolder().GetFiles("slidecontainer-*").Length;
             DataModelHelper.GetObdemexFolder().getChild("obdemexUploadInProgress.json").DeleteV2();
-            var told = false;
-            Ui.whenShown("No sheet/viewpoint selected", form =>
-            {
-                told = true;
-                form.Close();
-            });
+            var told = Ui.closeWhenShown("No sheet/viewpoint selected");
             Ui.execute("ExportToZenteRioButton.OBDEMEX");
             await Ui.select("Sheet Selection");
             await Ui.select("360 Image Selection");
-            Assert.True(told);
+            Assert.True(told());
             Assert.False(PersistentData.fileExists("obdemexUploadInProgress.json"));
             Assert.Equal(containers, DataModelHelper.GetObdemexFolder().GetFiles("slidecontainer-*").Length);
         });

@@ -38,15 +38,10 @@ public class ImporterTests
         Ui.run(async () =>
         {
             // No sheet ticked: the user is told.
-            var told = false;
-            Ui.whenShown("No sheet selected", form =>
-            {
-                told = true;
-                form.Close();
-            });
+            var told = Ui.closeWhenShown("No sheet selected");
             Ui.execute("SheetAlignmentButton.OBDEMEX");
             await Ui.select("Sheet Selection");
-            Assert.True(told);
+            Assert.True(told());
 
             Ui.execute("SheetAlignmentButton.OBDEMEX");
             await Ui.select("Sheet Selection", "Plan Level 1");

@@ -99,6 +99,20 @@ static class Ui
         context.Post(async state => userAction(await window(title)), null);
     }
 
+    /// <summary>
+    /// Closes a message once it shows; the result tells whether it showed
+    /// </summary>
+    public static Func<bool> closeWhenShown(string title)
+    {
+        var shown = false;
+        whenShown(title, form =>
+        {
+            shown = true;
+            form.Close();
+        });
+        return () => shown;
+    }
+
     public static IEnumerable<Control> controls(Control parent)
     {
         return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(controls(c)));
