@@ -11,11 +11,6 @@ using Application = Autodesk.Navisworks.Api.Application;
 
 public class DebugToolTests
 {
-    static SavedViewpoint view(string name)
-    {
-        return SavedItemHelper.getAllViewPoints(SavedItemHelper.getRootFolder()).Single(v => v.DisplayName == name);
-    }
-
     [Fact]
     public void dllLoaderExecutesThePluginOnce()
     {
@@ -43,7 +38,7 @@ public class DebugToolTests
             Ui.whenShown("360 Image Selection", form => Ui.click(form, "OK"));
             Assert.Equal(0, Application.Plugins.ExecuteAddInPlugin("TestRelSheetPosOfViewPointCalculationButton.OBDEMEX"));
 
-            view("Plan Level 1").showAsCurrentViewpoint();
+            Ui.view("Plan Level 1").showAsCurrentViewpoint();
             Ui.whenShown("360 Image Selection", form => Ui.click(form, "OK"));
             var views = DataModelHelper.letUserSelect360Views(SavedItemHelper.getAllViewPoints(SavedItemHelper.getRootFolder()));
             Assert.Equal(new[] { "360 Lobby", "360 Office", "360 Hall" }, views.Select(v => v.DisplayName));
@@ -52,7 +47,7 @@ public class DebugToolTests
             Assert.Equal(0.65625, lobby.Y, 5);
 
             // Outside the sheet both give null.
-            view("Plan East Wing").showAsCurrentViewpoint();
+            Ui.view("Plan East Wing").showAsCurrentViewpoint();
             Assert.Null(Application.ActiveDocument.ActiveView.getRelative2dPosOf(views[0]));
             Assert.Null(Application.ActiveDocument.ActiveView.getRelative2dPosOfV2(views[0]));
             await Task.Yield();
@@ -67,14 +62,14 @@ public class DebugToolTests
             // A group above the limit is skipped; orthographic views are no 360 views.
             var big = SavedItemHelper.getOrAddRootFolder("Big");
             for (var i = 0; i < 41; i++)
-                big.addChild(new SavedViewpoint(view("360 Hall").Viewpoint) { DisplayName = "360 Big " + i });
+                big.addChild(new SavedViewpoint(Ui.view("360 Hall").Viewpoint) { DisplayName = "360 Big " + i });
             Assert.Equal(41, big.Children.Count);
             Assert.DoesNotContain(SavedItemHelper.getAllViewPoints(SavedItemHelper.getRootFolder()), v => v.DisplayName.StartsWith("360 Big"));
 
-            var plan = view("Plan Level 1");
+            var plan = Ui.view("Plan Level 1");
             plan.DisplayName = "360 Plan";
             Assert.False(plan.isProbablyA360View());
-            Assert.True(view("360 Hall").isProbablyA360View());
+            Assert.True(Ui.view("360 Hall").isProbablyA360View());
             await Task.Yield();
         });
     }
@@ -84,7 +79,7 @@ public class DebugToolTests
     {
         Ui.run(async () =>
         {
-            view("Plan Level 1").showAsCurrentViewpoint();
+            Ui.view("Plan Level 1").showAsCurrentViewpoint();
             var activeView = Application.ActiveDocument.ActiveView;
             using (var image = new Bitmap(activeView.Width, activeView.Height))
             {

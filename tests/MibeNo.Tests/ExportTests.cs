@@ -62,8 +62,7 @@ public class ExportTests
         Ui.run(async () =>
         {
             // Two views with one name: the resume has to tell them apart.
-            var views = SavedItemHelper.getAllViewPoints(SavedItemHelper.getRootFolder());
-            views.Single(v => v.DisplayName == "360 Office").DisplayName = "360 Lobby";
+            Ui.view("360 Office").DisplayName = "360 Lobby";
             var first = await export(new[] { "Plan Level 1" }, "360 Lobby", "360 Hall");
             var hall = first.slideContainer.slides[0].slideNodes.Single(s => s.name == "360 Hall");
             var lobby = first.slideContainer.slides[0].slideNodes.Last(s => s.name == "360 Lobby");
@@ -90,7 +89,7 @@ public class ExportTests
         Ui.run(async () =>
         {
             // A 360 view that already has a slide id keeps it and gets no waypoint.
-            var hall = SavedItemHelper.getAllViewPoints(SavedItemHelper.getRootFolder()).Single(v => v.DisplayName == "360 Hall");
+            var hall = Ui.view("360 Hall");
             HbNavisworksAppManager.instance().addOrReplaceSavedViewpointToDict(hall, 4242);
             try
             {
@@ -104,14 +103,14 @@ public class ExportTests
             }
 
             // A view outside the sheet gets no waypoint but stays nested under it.
-            DataModelHelper.GetObdemexFolder().getChild("obdemexUploadInProgress.json").DeleteV2();
+            Ui.forgetUnfinishedExport();
             var eastWing = (await export(new[] { "Plan East Wing" }, "360 Lobby")).slideContainer.slides.Single();
             Assert.Empty(eastWing.waypoints);
             Assert.Equal("360 Lobby", eastWing.slideNodes.Single().name);
 
             // Nothing selected: the user is told and nothing is written.
             var containers = DataModelHelper.GetObdemexFolder().GetFiles("slidecontainer-*").Length;
-            DataModelHelper.GetObdemexFolder().getChild("obdemexUploadInProgress.json").DeleteV2();
+            Ui.forgetUnfinishedExport();
             var told = Ui.closeWhenShown("No sheet/viewpoint selected");
             Ui.execute("ExportToZenteRioButton.OBDEMEX");
             await Ui.select("Sheet Selection");

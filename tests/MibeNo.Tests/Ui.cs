@@ -6,6 +6,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Autodesk.Navisworks.Api;
 using com.zenterio;
 using Newtonsoft.Json;
 using Xunit;
@@ -51,7 +52,7 @@ static class Ui
             try
             {
                 Application.ActiveDocument.OpenFile(Path.Combine(folder, "sample-model.json"));
-                DataModelHelper.GetObdemexFolder().getChild("obdemexUploadInProgress.json").DeleteV2();
+                forgetUnfinishedExport();
                 await scenario();
                 done.SetResult(true);
             }
@@ -66,6 +67,16 @@ static class Ui
             }
         }, null);
         Assert.True(done.Task.Wait(TimeSpan.FromMinutes(5)), "timed out");
+    }
+
+    public static void forgetUnfinishedExport()
+    {
+        DataModelHelper.GetObdemexFolder().getChild("obdemexUploadInProgress.json").DeleteV2();
+    }
+
+    public static SavedViewpoint view(string name)
+    {
+        return SavedItemHelper.getAllViewPoints(SavedItemHelper.getRootFolder()).Single(v => v.DisplayName == name);
     }
 
     public static void execute(string pluginId)

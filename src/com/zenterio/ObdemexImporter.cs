@@ -54,6 +54,7 @@ namespace com.zenterio
                 var sheet = message.slideContainer.slides[0];
                 var toWorld = message.zenterioWorldToLocal.inverse();
                 var toPluginSheetPixel = message.autodeskLocalToWorld.inverse();
+                var sheetView = manager.getSheetAligned().Viewpoint;
                 var z = Application.ActiveDocument.GetBoundingBox(false).Min.Z + manager.getSlicedLevelInModelUnit();
                 foreach (var waypoint in sheet.waypoints)
                 {
@@ -64,7 +65,7 @@ namespace com.zenterio
                     var pixel = toPluginSheetPixel.transformPoint(toWorld.transformPoint(new Vector2d(waypoint.x, waypoint.y)));
                     var viewpoint = new Viewpoint
                     {
-                        Position = toModel(manager.getSheetAligned().Viewpoint, pixel.x / message.pluginSheetWidthInPixel,
+                        Position = toModel(sheetView, pixel.x / message.pluginSheetWidthInPixel,
                             pixel.y / message.pluginSheetHeightInPixel, z),
                         Projection = ViewpointProjection.Perspective
                     };
