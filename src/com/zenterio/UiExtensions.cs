@@ -15,7 +15,7 @@ namespace com.zenterio
             return self.addPanel(FlowDirection.TopDown, xPadding, yPadding, false);
         }
 
-        public static FlowLayoutPanel addHorizontalPanel(this Control self, int xPadding, int yPadding, bool wrapContents = true)
+        public static FlowLayoutPanel addHorizontalPanel(this Control self, int xPadding, int yPadding, bool wrapContents = false)
         {
             return self.addPanel(FlowDirection.LeftToRight, xPadding, yPadding, wrapContents);
         }
