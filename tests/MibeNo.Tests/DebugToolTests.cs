@@ -106,12 +106,13 @@ public class DebugToolTests
             image.DeleteV2();
             TestAndFindViewPointRotations.testCamRotation();
             var form = await Ui.window("");
-            // The plan looks straight down: (0, 0, 0).
+            // The plan looks straight down: (0, 0, 0). Each field keeps the other fields' edits.
+            Ui.controls(form).OfType<TextBox>().First().Text = "10";
             Ui.controls(form).OfType<TextBox>().Last().Text = "30";
             Ui.click(form, "Rotate camera");
 
             var euler = Application.ActiveDocument.CurrentViewpoint.ToViewpoint().Rotation.ToEulerDegreesV2();
-            Assert.Equal(new[] { 0.0, 0, 30 }, new[] { euler.X, euler.Y, euler.Z }.Select(a => System.Math.Round(a, 6)));
+            Assert.Equal(new[] { 10.0, 0, 30 }, new[] { euler.X, euler.Y, euler.Z }.Select(a => System.Math.Round(a, 6)));
             Assert.True(File.Exists(image.FullName));
         });
     }

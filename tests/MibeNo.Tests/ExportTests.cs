@@ -61,18 +61,23 @@ public class ExportTests
     {
         Ui.run(async () =>
         {
-            // Two views with one name: the resume has to tell them apart.
+            // Two views, and two sheets, with one name: the resume has to tell them apart.
             Ui.view("360 Office").DisplayName = "360 Lobby";
+            Ui.view("Plan East Wing").DisplayName = "Plan Level 1";
             var first = await export(new[] { "Plan Level 1" }, "360 Lobby", "360 Hall");
             var hall = first.slideContainer.slides[0].slideNodes.Single(s => s.name == "360 Hall");
             var lobby = first.slideContainer.slides[0].slideNodes.Last(s => s.name == "360 Lobby");
             File.Delete(hall.cubemapImagePaths[3]);
+            first.slideContainer.slides.ForEach(s => File.Delete(s.imagePath));
             var lobbyWritten = File.GetLastWriteTimeUtc(lobby.cubemapImagePaths[0]);
 
             Ui.whenShown("Unfinished export", form => Ui.click(form, "No"));
             Ui.execute("ExportToZenteRioButton.OBDEMEX");
             var resumed = (await Ui.command()).pluginJsonPath;
-            var slides = JsonConvert.DeserializeObject<AutodeskToUnityMessage>(File.ReadAllText(resumed)).slideContainer.slides[0].slideNodes;
+            var sheets = JsonConvert.DeserializeObject<AutodeskToUnityMessage>(File.ReadAllText(resumed)).slideContainer.slides;
+            Assert.Equal(2, sheets.Count);
+            Assert.All(sheets, s => Assert.True(File.Exists(s.imagePath)));
+            var slides = sheets[0].slideNodes;
 
             Assert.Contains(slides, s => s.sId == lobby.sId);
             Assert.Equal(lobbyWritten, File.GetLastWriteTimeUtc(lobby.cubemapImagePaths[0]));

@@ -52,10 +52,10 @@ public class ImporterTests
             var views = folder.Children.Cast<SavedViewpoint>().ToList();
             Assert.Equal(new[] { "Zenterio Kitchen", "Zenterio Stairs", "Zenterio Roof Access" }, views.Select(v => v.DisplayName));
             Assert.Equal(new Guid("a1b2c3d4-0000-4000-8000-000000009002"), views[1].Guid);
-            // The waypoints lie at (10, 20), (20, 10) and (35, 25); the camera stands one unit on the
-            // right of them, looking along -X.
+            // The waypoints lie at (10, 20), (20, 10) and (35, 25); the camera stands on them,
+            // looking along -X.
             var z = HbNavisworksAppManager.instance().getSlicedLevelInModelUnit();
-            var expected = new[] { new[] { 11, 20, z }, new[] { 21, 10, z }, new[] { 36, 25, z } };
+            var expected = new[] { new[] { 10, 20, z }, new[] { 20, 10, z }, new[] { 35, 25, z } };
             for (var i = 0; i < 3; i++)
             {
                 var position = views[i].Viewpoint.Position;

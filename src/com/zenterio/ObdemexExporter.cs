@@ -403,7 +403,7 @@ namespace com.zenterio
             if (viewSelected.slideType == SlideType.Slide360)
             {
                 // For 360 entries, a viewpoint also counts as claimed if it is queued as a sheet.
-                // For sheet entries, only sheets that already have a file are checked.
+                // For sheet entries, only sheets, with a file or queued, are checked.
                 if (slides360.ContainsValue(savedView) || viewsNeedToSliced.Contains(savedView) ||
                     sheetsNeedToRendered.Contains(savedView))
                 {
@@ -420,12 +420,12 @@ namespace com.zenterio
             }
             else
             {
-                if (sheetSlides.ContainsValue(savedView))
+                if (sheetSlides.ContainsValue(savedView) || sheetsNeedToRendered.Contains(savedView))
                 {
                     for (int i = 0; i < list.Count(); i++)
                     {
                         var current = list[i];
-                        if (!sheetSlides.ContainsValue(current))
+                        if (!sheetSlides.ContainsValue(current) && !sheetsNeedToRendered.Contains(current))
                         {
                             return current;
                         }

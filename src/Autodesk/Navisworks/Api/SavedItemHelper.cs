@@ -150,13 +150,11 @@ namespace Autodesk.Navisworks.Api {
       // Fixed world direction -X, independent of the saved view's current direction.
       var viewDir = new Vector3D(-1, 0, 0);
       Point3D lookPointOffset = new Point3D(
-        pos.X - viewDir.X * rotate90DegreesOneDirection,
-        pos.Y - viewDir.Y * rotate90DegreesOneDirection,
-        pos.Z - viewDir.Z * rotate90DegreesOneDirection);
-      // Moves the camera 1 unit along +X, then points it back at the original position, so the
-      // view looks toward -X.
-      newSavedViewPoint.Viewpoint.Position = lookPointOffset;
-      newSavedViewPoint.Viewpoint.PointAt(pos);
+        pos.X + viewDir.X * rotate90DegreesOneDirection,
+        pos.Y + viewDir.Y * rotate90DegreesOneDirection,
+        pos.Z + viewDir.Z * rotate90DegreesOneDirection);
+      // Keeps the camera where it is and points it at 1 unit along -X, so the view looks toward -X.
+      newSavedViewPoint.Viewpoint.PointAt(lookPointOffset);
       newSavedViewPoint.Viewpoint.AlignDirection(viewDir);
       newSavedViewPoint.Viewpoint.AlignUp(new Vector3D(0, 0, 1));
     }

@@ -18,8 +18,8 @@ namespace com.zenterio.tests
         }
 
         /// <summary>
-        /// Each field builds a new rotation from the captured rot, replacing one component and
-        /// passing the result to onUpdate.
+        /// Each field replaces one component of rot, keeping the other fields' edits, and passes
+        /// the result to onUpdate.
         /// </summary>
         private static void newQuaternionInputUi(FlowLayoutPanel self, string name, Rotation3D rot, Action<Rotation3D> onUpdate)
         {
@@ -27,22 +27,22 @@ namespace com.zenterio.tests
             var hor = self.addHorizontalPanel(xPadding: 4, yPadding: 4);
             int width = 300;
             hor.addNumberInput(rot.A, (newVal) => { 
-                onUpdate(rot.withNewA(newVal));
+                onUpdate(rot = rot.withNewA(newVal));
                 return true; }).Width = width;
             hor.addNumberInput(rot.B, (newVal) => { 
-                onUpdate(rot.withNewB(newVal));
+                onUpdate(rot = rot.withNewB(newVal));
                 return true; }).Width = width;
             hor.addNumberInput(rot.C, (newVal) => { 
-                onUpdate(rot.withNewC(newVal));
+                onUpdate(rot = rot.withNewC(newVal));
                 return true; }).Width = width;
             hor.addNumberInput(rot.D, (newVal) => { 
-                onUpdate(rot.withNewD(newVal));
+                onUpdate(rot = rot.withNewD(newVal));
                 return true; }).Width = width;
         }
         
         /// <summary>
         /// Works like the rotation input but for three components. Each field replaces X, Y or Z of
-        /// the captured vector.
+        /// vector, keeping the other fields' edits.
         /// </summary>
         private static void newVectorInputUi(FlowLayoutPanel self, string name, Vector3D vector, Action<Vector3D> onUpdate)
         {
@@ -50,13 +50,13 @@ namespace com.zenterio.tests
             var hor = self.addHorizontalPanel(xPadding: 4, yPadding: 4);
             int width = 300;
             hor.addNumberInput(vector.X, (newVal) => { 
-                onUpdate(vector.withNewX(newVal));
+                onUpdate(vector = vector.withNewX(newVal));
                 return true; }).Width = width;
             hor.addNumberInput(vector.Y, (newVal) => { 
-                onUpdate(vector.withNewY(newVal));
+                onUpdate(vector = vector.withNewY(newVal));
                 return true;}).Width = width;
             hor.addNumberInput(vector.Z, (newVal) => { 
-                onUpdate(vector.withNewZ(newVal));
+                onUpdate(vector = vector.withNewZ(newVal));
                 return true;}).Width = width;
         }
         

@@ -92,10 +92,11 @@ namespace Autodesk.Navisworks.Api.DocumentParts {
       FileInfo filePath,
       int pixelWidth,
       int pixelHeight) {
-      return viewPoint
+      using (var image = viewPoint
         .showInActiveView()
-        .GenerateImage(ImageGenerationStyle.Scene, pixelWidth, pixelHeight, true)
-        .SaveToPng(filePath);
+        .GenerateImage(ImageGenerationStyle.Scene, pixelWidth, pixelHeight, true)) {
+        return image.SaveToPng(filePath);
+      }
     }
 
     /// <summary>
