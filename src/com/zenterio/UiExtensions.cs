@@ -32,10 +32,10 @@ namespace com.zenterio
             });
         }
 
-        public static Label addLabel(this Control self, string text, float fontSizeMyltiplyer = 1f)
+        public static Label addLabel(this Control self, string text, float fontSizeMultiplier = 1f)
         {
             var label = new Label { Text = text, AutoSize = true };
-            label.Font = new Font(label.Font.FontFamily, label.Font.Size * fontSizeMyltiplyer);
+            label.Font = new Font(label.Font.FontFamily, label.Font.Size * fontSizeMultiplier);
             return self.add(label);
         }
 

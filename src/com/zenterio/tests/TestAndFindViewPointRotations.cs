@@ -12,7 +12,7 @@ namespace com.zenterio.tests
         {
             var form = new Form();
             var ui = form.addVerticalPanel(4, 4);
-            ui.addLabel("Find the correct rotation test ui", fontSizeMyltiplyer: 1.2f);
+            ui.addLabel("Find the correct rotation test ui", fontSizeMultiplier: 1.2f);
             testCamRotation(ui);
             form.showInNewWindow(false);
         }
@@ -23,7 +23,7 @@ namespace com.zenterio.tests
         /// </summary>
         private static void newQuaternionInputUi(FlowLayoutPanel self, string name, Rotation3D rot, Action<Rotation3D> onUpdate)
         {
-            self.addLabel($"{name}-Rotation3D (initial value was: {rot})", fontSizeMyltiplyer:1.0f);
+            self.addLabel($"{name}-Rotation3D (initial value was: {rot})", fontSizeMultiplier:1.0f);
             var hor = self.addHorizontalPanel(xPadding: 4, yPadding: 4);
             int width = 300;
             hor.addNumberInput(rot.A, (newVal) => { 
@@ -46,7 +46,7 @@ namespace com.zenterio.tests
         /// </summary>
         private static void newVectorInputUi(FlowLayoutPanel self, string name, Vector3D vector, Action<Vector3D> onUpdate)
         {
-            self.addLabel($"{name}-Vector (initial value was: {vector.ToStringV2()})", fontSizeMyltiplyer:1.0f);
+            self.addLabel($"{name}-Vector (initial value was: {vector.ToStringV2()})", fontSizeMultiplier:1.0f);
             var hor = self.addHorizontalPanel(xPadding: 4, yPadding: 4);
             int width = 300;
             hor.addNumberInput(vector.X, (newVal) => { 
