@@ -27,13 +27,13 @@ public static class DynamicNavisworksDllLoader {
     try {
       // Marker appended to the forwarded parameters; if it is already present the call came
       // through this loader, so returning here stops an endless load-and-execute loop.
-      string parameterCallCount = "dynamicallyLoadedViaDllLoaderPlugin";
-      if (parameters.Contains(parameterCallCount)) {
+      string loadedViaLoaderMarker = "dynamicallyLoadedViaDllLoaderPlugin";
+      if (parameters.Contains(loadedViaLoaderMarker)) {
         return false;
       }
 
       // Copies into a new array so the caller's array is left unchanged.
-      parameters = new List<string>(parameters) { parameterCallCount }.ToArray();
+      parameters = new List<string>(parameters) { loadedViaLoaderMarker }.ToArray();
 
       var pluginRecord = Autodesk.Navisworks.Api.Application.Plugins.FindPluginV2(pluginId, pluginDllFilePath);
       var plugin = pluginRecord.LoadPluginV2(pluginId);

@@ -185,10 +185,10 @@ namespace com.zenterio
             if (this.dictSlideIdViewpoint == null)
                 return -1;
 
-            foreach (var lpArgument in this.dictSlideIdViewpoint)
+            foreach (var entry in this.dictSlideIdViewpoint)
             {
-                if (lpArgument.Key.Guid == vp.Guid)
-                    return lpArgument.Value;
+                if (entry.Key.Guid == vp.Guid)
+                    return entry.Value;
             }
 
             return -1;

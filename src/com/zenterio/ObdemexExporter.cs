@@ -137,8 +137,8 @@ namespace com.zenterio
                                 var posOfView360ToFloor = SavedItemHelper.getRelative2dPosOfV2(currentView, view360);
                                 if (posOfView360ToFloor != null)
                                 {
-                                    var slid360 = slides360[view360];
-                                    floorSlide.addFloorplanWaypoint(slid360.newWaypoint(posOfView360ToFloor.x, posOfView360ToFloor.y));
+                                    var slide360 = slides360[view360];
+                                    floorSlide.addFloorplanWaypoint(slide360.newWaypoint(posOfView360ToFloor.x, posOfView360ToFloor.y));
                                 }
                             }
 
@@ -362,8 +362,8 @@ namespace com.zenterio
                         var posOfView360ToFloor = SavedItemHelper.getRelative2dPosOfV2(currentView, v);
                         if (posOfView360ToFloor != null)
                         {
-                            var slid360 = slides360[v];
-                            floorSlide.addFloorplanWaypoint(slid360.newWaypoint(posOfView360ToFloor.x, posOfView360ToFloor.y));
+                            var slide360 = slides360[v];
+                            floorSlide.addFloorplanWaypoint(slide360.newWaypoint(posOfView360ToFloor.x, posOfView360ToFloor.y));
                         }
                     }
 

@@ -26,13 +26,13 @@ namespace com.zenterio
                 var settingsForm = new MibeNo.com.zenterio.helper.SettingsForm(
                 HbNavisworksAppManager.instance().GetUserSettings().cameraHeightFromBoundingBoxBottom,
                 HbNavisworksAppManager.instance().GetUserSettings().alwaysUseFullLights,
-                (onSceneLightChanged) =>
+                (alwaysUseFullLights) =>
                 {
-                    HbNavisworksAppManager.instance().GetUserSettings().alwaysUseFullLights = onSceneLightChanged;
+                    HbNavisworksAppManager.instance().GetUserSettings().alwaysUseFullLights = alwaysUseFullLights;
                 },
-                (onSlicedLevelChanged) =>
+                (cameraHeight) =>
                 {
-                    HbNavisworksAppManager.instance().GetUserSettings().cameraHeightFromBoundingBoxBottom = onSlicedLevelChanged;
+                    HbNavisworksAppManager.instance().GetUserSettings().cameraHeightFromBoundingBoxBottom = cameraHeight;
                 },
                 () => { HbNavisworksAppManager.instance().GetUserSettings().saveToFile(); });
                 // Show is modeless, so Execute returns while the dialog stays open. Settings

@@ -144,15 +144,15 @@ namespace Autodesk.Navisworks.Api {
     /// Modifies entry newSavedViewPoint.Viewpoint
     /// </summary>
     private static void rotateViewPointToFaceRightSide(SavedViewpoint newSavedViewPoint) {
-      var rotate90DegreesOneDirection = 1d;
+      var lookPointDistance = 1d;
       
       var pos = newSavedViewPoint.Viewpoint.Position;
       // Fixed world direction -X, independent of the saved view's current direction.
       var viewDir = new Vector3D(-1, 0, 0);
       Point3D lookPointOffset = new Point3D(
-        pos.X + viewDir.X * rotate90DegreesOneDirection,
-        pos.Y + viewDir.Y * rotate90DegreesOneDirection,
-        pos.Z + viewDir.Z * rotate90DegreesOneDirection);
+        pos.X + viewDir.X * lookPointDistance,
+        pos.Y + viewDir.Y * lookPointDistance,
+        pos.Z + viewDir.Z * lookPointDistance);
       // Keeps the camera where it is and points it at 1 unit along -X, so the view looks toward -X.
       newSavedViewPoint.Viewpoint.PointAt(lookPointOffset);
       newSavedViewPoint.Viewpoint.AlignDirection(viewDir);

@@ -11,9 +11,9 @@ namespace com.zenterio.tests
         /// </summary>
         public override void Render(View view, Graphics graphics)
         {
-            var cyanPenColor = Color.FromByteRGB(0, 0, 255);
+            var bluePenColor = Color.FromByteRGB(0, 0, 255);
 
-            graphics.Color(cyanPenColor, 1);
+            graphics.Color(bluePenColor, 1);
             var basePoint = new Point3D(0, 0, 0);
             var endPoint = new Point3D(0, 0, 10);
             // Cylinder of radius 10 running from the origin 10 units up along Z.

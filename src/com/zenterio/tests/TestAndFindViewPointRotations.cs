@@ -68,8 +68,8 @@ namespace com.zenterio.tests
         {
             var doc = Autodesk.Navisworks.Api.Application.ActiveDocument;
             var v = doc.CurrentViewpoint;
-            var currRotEuler = v.ToViewpoint();
-            var rotQuat = currRotEuler.Rotation;
+            var currentViewpoint = v.ToViewpoint();
+            var rotQuat = currentViewpoint.Rotation;
 
             // Editing reassigns rotQuat, which the button lambda captures. The button therefore
             // uses the latest converted value.
