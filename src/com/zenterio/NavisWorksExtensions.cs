@@ -27,7 +27,7 @@ namespace com.zenterio
         {
             try
             {
-                var percentage = ((double) currentStep) / ((double) totalStepCount);
+                var percentage = (double) currentStep / totalStepCount;
                 if (!infoText.isNullOrEmpty())
                 {
                     self.EndSubOperation();

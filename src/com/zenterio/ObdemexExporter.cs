@@ -165,8 +165,7 @@ namespace com.zenterio
         /// </summary>
         private async Task<GeneratingObdemex> InitializeGeneratingObdemexFormAsync()
         {
-            GeneratingObdemex generatingObdemexForm;
-            generatingObdemexForm = new GeneratingObdemex();
+            var generatingObdemexForm = new GeneratingObdemex();
             generatingObdemexForm.Show();
             await Task.Delay(10);
             return generatingObdemexForm;
@@ -319,7 +318,7 @@ namespace com.zenterio
 
 
             var mapFrom360ViewToSheetsViews = new Dictionary<SavedViewpoint, List<SavedViewpoint>>();
-            var SheetsToProcess = new List<SavedViewpoint>();
+            var sheetsToProcess = new List<SavedViewpoint>();
 
             for (int i = 0; i < sheetsNeedToRendered.Count(); i++)
             {
@@ -327,7 +326,7 @@ namespace com.zenterio
                 var sheetSlide = generateSheetAndScreenshot(sheetView, pathToProject);
                 sheetSlides.Add(sheetView, sheetSlide);
 
-                SheetsToProcess.Add(sheetView);
+                sheetsToProcess.Add(sheetView);
             }
 
             foreach (var sheetWithID in allSheetsSelected)
@@ -338,14 +337,13 @@ namespace com.zenterio
                 updateInProgressFile(sheetWithID.Value.DisplayName, sheetSlide.sId, SlideType.Sheet);
                 sheetSlides.Add(sheetWithID.Value, sheetSlide);
 
-                SheetsToProcess.Add(sheetWithID.Value);
+                sheetsToProcess.Add(sheetWithID.Value);
             }
 
-            var ListOfSheetToProcess = SheetsToProcess.ToList();
             // Each sheet is shown as the current view before waypoints are computed. The final
             // callback then builds and sends the container only after every sheet has been
             // visited.
-            SavedItemHelper.ForEachViewpoint(ListOfSheetToProcess, sheetView =>
+            SavedItemHelper.ForEachViewpoint(sheetsToProcess, sheetView =>
             {
                 var floorSlide = sheetSlides.TryGetValue(sheetView);
                 var currentView = Application.ActiveDocument.ActiveView;
@@ -702,8 +700,7 @@ namespace com.zenterio
         {
             int sheetWidth = -1, sheetHeight = -1;
             string url = DataModelHelper.saveSheetToFile(self, sheetFileName, out sheetWidth, out sheetHeight, 4096);
-            var sheet = Slide.newFloorplanSlide(self.DisplayName, url, sheetWidth, sheetHeight);
-            return sheet;
+            return Slide.newFloorplanSlide(self.DisplayName, url, sheetWidth, sheetHeight);
         }
 
         private static Slide create360SlideForViewpoint(SavedViewpoint self, DirectoryInfo targetFolder)

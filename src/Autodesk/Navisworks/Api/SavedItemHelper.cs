@@ -382,11 +382,8 @@ namespace Autodesk.Navisworks.Api {
           return null;
         }
 
-        var rx = 0.0d;
-        var ry = 0.0d;
-
-        rx = ((double) projectionResult.X) / self.Width;
-        ry = ((double) projectionResult.Y) / self.Height;
+        var rx = ((double) projectionResult.X) / self.Width;
+        var ry = ((double) projectionResult.Y) / self.Height;
 
 
         if (rx < 0 || rx > 1) {
