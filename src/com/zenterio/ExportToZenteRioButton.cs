@@ -56,7 +56,7 @@ namespace com.zenterio
             var s1 = new Slide("Abc");
             IO.saveJson(file, s1);
             
-            file.DeleteV2();;
+            file.DeleteV2();
         }
     }
 }
